@@ -1,0 +1,27 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace CQDelivery
+{
+    public partial class App : Application
+    {
+
+		public App ()
+		{
+			InitializeComponent();
+			MainPage = new MainPage();
+		}
+
+		protected override void OnStart ()
+		{
+		}
+
+		protected override void OnSleep ()
+		{
+		}
+
+		protected override void OnResume ()
+		{
+		}
+	}
+}
