@@ -26,7 +26,7 @@ namespace CQDelivery.Views
                 // Box offload takes no order number, so any number left in the shared Utility
                 // state is cleared first.
                 Utility.Utility.OffLoadNumber = String.Empty;
-                await OffLoad.OffLoadTruck(OffLoad.OffLoadType.Job, gContent);
+                await Utility.OffLoad.OffLoadTruck(Utility.OffLoad.OffLoadType.Job, gContent);
             }
             catch (Exception)
             {
@@ -47,13 +47,13 @@ namespace CQDelivery.Views
         private void btnOffLoadOrder_Clicked(object sender, EventArgs e)
         {
             // OrderNumber takes no argument, so the chosen type reaches it only through Utility.
-            Utility.Utility.OffLoadType = OffLoad.OffLoadType.Order;
+            Utility.Utility.OffLoadType = Utility.OffLoad.OffLoadType.Order;
             Application.Current.MainPage = new NavigationPage(new OrderNumber());
         }
 
         private void btnOffLoadInvoice_Clicked(object sender, EventArgs e)
         {
-            Utility.Utility.OffLoadType = OffLoad.OffLoadType.Invoice;
+            Utility.Utility.OffLoadType = Utility.OffLoad.OffLoadType.Invoice;
             Application.Current.MainPage = new NavigationPage(new OrderNumber());
         }
     }

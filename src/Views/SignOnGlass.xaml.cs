@@ -52,7 +52,7 @@ namespace CQDelivery.Views
                     await Utility.Utility.EnableActivityIndicatorAsync(gContent, Utility.Utility.actionType.Add);
 
                     //Get user credentials
-                    var credentials = Xamarin.Forms.Application.Current.Properties["userkey"].ToString();
+                    var credentials = Utility.Utility.UserKey;
 
                    
 
