@@ -138,23 +138,16 @@ public class Phone : SynchronizationContext, IPlatformServices, IDisposable
 
     void Sign(string argument)
     {
+        var points = argument.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(point => point.Split(','))
+            .Select(xy => xy.Length == 2 && double.TryParse(xy[0], NumberStyles.Float, CultureInfo.InvariantCulture, out double x)
+                && double.TryParse(xy[1], NumberStyles.Float, CultureInfo.InvariantCulture, out double y) ? new Point(x, y) : (Point?)null).ToList();
         var pad = Visible(Page).OfType<SignaturePadView>().FirstOrDefault();
-        var points = new List<Point>();
-        foreach (string point in argument.Split(' ', StringSplitOptions.RemoveEmptyEntries))
-        {
-            string[] xy = point.Split(',');
-            if (xy.Length != 2 || !double.TryParse(xy[0], NumberStyles.Float, CultureInfo.InvariantCulture, out double x)
-                || !double.TryParse(xy[1], NumberStyles.Float, CultureInfo.InvariantCulture, out double y))
-            {
-                said.AppendLine("Give the stroke as points X,Y X,Y ...");
-                return;
-            }
-            points.Add(new Point(x, y));
-        }
-        if (pad == null || points.Count == 0)
-            said.AppendLine(pad == null ? "No signature pad on this page." : "Give the stroke as points X,Y X,Y ...");
+        if (pad == null)
+            said.AppendLine("No signature pad on this page.");
+        else if (points.Count == 0 || points.Contains(null))
+            said.AppendLine("Give the stroke as points X,Y X,Y ...");
         else
-            pad.AddStroke(points);
+            pad.AddStroke(points.Select(point => point.Value));
     }
 
     // The visible elements named NAME: by x:Name, a button's text or an image's file.
@@ -210,8 +203,8 @@ public class Phone : SynchronizationContext, IPlatformServices, IDisposable
     static string Describe(Element element) => element switch
     {
         Label label when !string.IsNullOrEmpty(label.Text) => label.Text,
-        Entry entry => $"Entry {entry.StyleId}: " + (string.IsNullOrEmpty(entry.Text) ? $"({entry.Placeholder})"
-            : entry.IsPassword ? new string('*', entry.Text.Length) : entry.Text),
+        Entry entry => $"Entry {entry.StyleId}" + (string.IsNullOrEmpty(entry.Placeholder) ? "" : $" ({entry.Placeholder})")
+            + ": " + (entry.IsPassword ? new string('*', entry.Text?.Length ?? 0) : entry.Text),
         Button button => $"[{Plain(button.Text)}]" + (button.StyleId != null ? $" {button.StyleId}" : ""),
         ImageButton button => $"[{(button.Source as FileImageSource)?.File}] {button.StyleId}",
         Image image => $"Image {(image.Source as FileImageSource)?.File}",

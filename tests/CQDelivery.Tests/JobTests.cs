@@ -55,7 +55,7 @@ public class JobTests : IDisposable
         Assert.Contains("** Error: Please enter user name and password. **", Run("type txtUserName driver1", "tap btnLogin"));
         Assert.Contains("** Login Alert!: Wrong user name or password. **", Run("answer Ok", "type txtPassword van456", "tap btnLogin"));
         Run("answer Ok", "type txtPassword truck123");
-        AppUtility.HotName = "http://127.0.0.1:9";
+        Task.Run(() => server.StopAsync()).Wait();
         Assert.Contains("** Error: Incorrect username or password **", Run("tap btnLogin"));
         Assert.StartsWith("=== MainPage", Run("answer Ok"));
     }
@@ -63,8 +63,8 @@ public class JobTests : IDisposable
     [Fact]
     public void EyeShowsAndHidesThePassword()
     {
-        Assert.Contains("Entry txtPassword: secret", Run("type txtPassword secret", "tap eye32.png"));
-        Assert.Contains("Entry txtPassword: ******", Run("tap eye32.png"));
+        Assert.Contains("Entry txtPassword (Password): secret", Run("type txtPassword secret", "tap eye32.png"));
+        Assert.Contains("Entry txtPassword (Password): ******", Run("tap eye32.png"));
     }
 
     [Fact]
@@ -120,7 +120,7 @@ public class JobTests : IDisposable
         string screen = AddBox("BX1001");
         Assert.Contains("1. J:5001 [Delete]", screen);
         Assert.Contains("[Complete] btnComplete", screen);
-        Assert.Contains("Entry txtbarCode: (Box Number)", screen);
+        Assert.Contains("Entry txtbarCode (Box Number): \n", screen);
         Assert.Single(store.Rows, row => row.JobId == 5001 && row.TransactionNumber == AppUtility.TransactionNumber);
     }
 
@@ -187,7 +187,7 @@ public class JobTests : IDisposable
     {
         LogIn();
         Assert.StartsWith("=== DashBoard", Run("tap btnOffLoadOrder", "back"));
-        Assert.Contains("Entry txtOrderNumber: ()", Run("tap btnOffLoadOrder", "tap btnScan", "back"));
+        Assert.Contains("Entry txtOrderNumber: \n", Run("tap btnOffLoadOrder", "tap btnScan", "back"));
         Assert.StartsWith("=== DashBoard", Run("back", "tap btnOffLoad", "back"));
         Run("tap btnOffLoad");
         AddBox("BX1001");
