@@ -25,7 +25,7 @@ public class Store
         !Completed.Contains(transactionNumber) && Rows.Any(r => r.OparatorId == user.OperatorId && r.TransactionNumber == transactionNumber);
 
     public string OpenTransaction(User user) =>
-        Rows.FirstOrDefault(r => r.OparatorId == user.OperatorId && IsOpen(user, r.TransactionNumber))?.TransactionNumber;
+        Rows.FirstOrDefault(r => r.OparatorId == user.OperatorId && !Completed.Contains(r.TransactionNumber))?.TransactionNumber;
 }
 
 public static class WebApi
@@ -108,7 +108,7 @@ public static class WebApi
 
         api.MapGet("/OffLoad/DeleteOffLoadJob", (string credentials, int offLoadJobId) => WithUser(credentials, user =>
         {
-            var row = store.Rows.FirstOrDefault(r => r.OffLoadId == offLoadJobId && r.OparatorId == user.OperatorId && store.IsOpen(user, r.TransactionNumber));
+            var row = store.Rows.FirstOrDefault(r => r.OffLoadId == offLoadJobId && r.OparatorId == user.OperatorId && !store.Completed.Contains(r.TransactionNumber));
             if (row == null)
                 return new Message("ERR", $"Box {offLoadJobId} is not in your open off-load.");
             store.Rows.Remove(row);
