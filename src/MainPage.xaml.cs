@@ -54,7 +54,7 @@ namespace CQDelivery
             }
             catch (Exception)
             {
-                await DisplayAlert("Error", "Incorrect username or password", "Ok");
+                await DisplayAlert("Error", "Something went wrong. Please try again.", "Ok");
                 await Utility.Utility.EnableActivityIndicatorAsync(gContent, Utility.Utility.actionType.Delete);
             }
         }

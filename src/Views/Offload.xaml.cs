@@ -74,6 +74,7 @@ namespace CQDelivery.Views
         protected override bool OnBackButtonPressed()
         {
             base.OnBackButtonPressed();     
+            DeviceDisplay.KeepScreenOn = false;
             // The dashboard becomes the new root page, and returning true stops the platform's
             // default back handling.
             Application.Current.MainPage = new NavigationPage(new DashBoard());
@@ -209,6 +210,7 @@ namespace CQDelivery.Views
                 if (response.StatusCode == System.Net.HttpStatusCode.OK)
                 {
                     await DisplayAlert("Alert", "Successfully completed.", "Ok");
+                    DeviceDisplay.KeepScreenOn = false;
 
                     // Leaving for the dashboard as the new root ends the unload on this device.
                     Application.Current.MainPage = new NavigationPage(new DashBoard());
@@ -218,11 +220,13 @@ namespace CQDelivery.Views
                     await DisplayAlert("Alert", "Something went wrong. Please try again.", "Ok");
                 }
 
+                this.IsBusy = false;
                 await Utility.Utility.EnableActivityIndicatorAsync(gContent, Utility.Utility.actionType.Delete);
             }
             catch (Exception ex)
             {
                 await DisplayAlert("Error", "Something went wrong. Please try again.", "Ok");
+                this.IsBusy = false;
                 await Utility.Utility.EnableActivityIndicatorAsync(gContent, Utility.Utility.actionType.Delete);
 
             }

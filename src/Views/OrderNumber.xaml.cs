@@ -69,10 +69,10 @@ namespace CQDelivery.Views
             try
             {
                 await Utility.Utility.EnableActivityIndicatorAsync(gContent, Utility.Utility.actionType.Add);
-                // The order number goes into the query string as typed, with no URL encoding.
+                // The order number is URL-encoded, so it reaches the server as typed.
                 string strJSON = await Utility.Utility.HttpClient.GetStringAsync(
                    string.Format("{0}/CQWebAPI/OffLoad/ValidateOrderNumber?credentials={1}&offLoadType={2}&offLoadNumber={3}",
-                   Utility.Utility.HotName, Utility.Utility.UserKey, Utility.Utility.OffLoadType, offLoadNumber));
+                   Utility.Utility.HotName, Utility.Utility.UserKey, Utility.Utility.OffLoadType, Uri.EscapeDataString(offLoadNumber)));
 
                 MessageModel oReturn = JsonConvert.DeserializeObject<MessageModel>(strJSON);
                 // Any code other than "SUC" counts as a rejection, and the server's own

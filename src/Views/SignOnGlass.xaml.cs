@@ -73,6 +73,7 @@ namespace CQDelivery.Views
                     if (response.StatusCode == HttpStatusCode.OK)
                     {
                         await DisplayAlert("Alert", "Successfully completed.", "Ok");
+                        DeviceDisplay.KeepScreenOn = false;
                         // Replacing MainPage with a new navigation root drops this page, so Back
                         // cannot return to the signed offload.
                         Xamarin.Forms.Application.Current.MainPage = new Xamarin.Forms.NavigationPage(new DashBoard());

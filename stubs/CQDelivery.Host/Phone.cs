@@ -282,26 +282,33 @@ public class Phone : SynchronizationContext, IPlatformServices, IDisposable
         public IResourceDictionary GetSystemResources() => new ResourceDictionary();
     }
 
-    // Counts the app's requests in flight; each answer is read whole before the app sees it.
+    // Counts the app's requests in flight; each answer is read whole before the app sees it, and
+    // a request ends only once the app's next step, which its answer runs at once, is queued.
     class RequestCounter : DelegatingHandler
     {
         readonly Phone phone;
 
         public RequestCounter(Phone phone) : base(new HttpClientHandler()) => this.phone = phone;
 
-        protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+        protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
         {
             Interlocked.Increment(ref phone.requests);
-            try
+            var answer = new TaskCompletionSource<HttpResponseMessage>();
+            Task.Run(async () =>
             {
-                var response = await base.SendAsync(request, cancellationToken).ConfigureAwait(false);
-                await response.Content.LoadIntoBufferAsync().ConfigureAwait(false);
-                return response;
-            }
-            finally
-            {
+                try
+                {
+                    var response = await base.SendAsync(request, cancellationToken);
+                    await response.Content.LoadIntoBufferAsync();
+                    answer.SetResult(response);
+                }
+                catch (Exception e)
+                {
+                    answer.SetException(e);
+                }
                 Interlocked.Decrement(ref phone.requests);
-            }
+            });
+            return answer.Task;
         }
     }
 }

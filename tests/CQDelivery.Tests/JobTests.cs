@@ -56,7 +56,7 @@ public class JobTests : IDisposable
         Assert.Contains("** Login Alert!: Wrong user name or password. **", Run("answer Ok", "type txtPassword van456", "tap btnLogin"));
         Run("answer Ok", "type txtPassword truck123");
         Task.Run(() => server.StopAsync()).Wait();
-        Assert.Contains("** Error: Incorrect username or password **", Run("tap btnLogin"));
+        Assert.Contains("** Error: Something went wrong. Please try again. **", Run("tap btnLogin"));
         Assert.StartsWith("=== MainPage", Run("answer Ok"));
     }
 
